@@ -14,6 +14,12 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
 {
     public class EodConvertor
     {
+        //Регистрируем кодовые страницы (windows-1251) для .NET
+        static EodConvertor()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public XDocument LoadToXDocFromXml(string path, XDocument xsd, System.Data.DataSet sampleDs, string paramString, out string htmlReport)
         {
             XDocument ne = new XDocument();
