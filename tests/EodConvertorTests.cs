@@ -170,7 +170,11 @@ namespace Allabex.Budget.EODConvertors.Tests
                 Line(P, (6, "сто")),
                 Line(P, (3, "kept")),
                 string.Join("|", N.Take(31)),
-                Line(P, (3, "dropped")));
+                Line(P, (3, "dropped")),
+                Line(N, (1, "3"), (9, "1500x")),
+                Line(P, (3, "dropped")),
+                Line(N, (1, "4")),
+                Line(P, (3, "sumZ"), (18, "ноль")));
 
             Assert.Contains("Ошибка в строке №1: Неверный формат файла, информационных полей 5 (допустимое значение - 6 или 7).", report);
             Assert.Contains("Ошибка в строке №2: Неверный формат строки, строка должна начинаться с N", report);
@@ -178,13 +182,16 @@ namespace Allabex.Budget.EODConvertors.Tests
             Assert.Contains("Ошибка в строке №5: Неверный формат файла, информационных полей 18 (допустимое значение - 19).", report);
             Assert.Contains("Ошибка в строке №6: Неверный формат файла, сумма указано неверно, строка будет пропущена", report);
             Assert.Contains("Ошибка в строке №8: Неверный формат файла, информационных полей 31 (допустимое значение - 32 или 33).", report);
-            Assert.Equal(7, report.Split("Ошибка").Length);
+            Assert.Contains("Ошибка в строке №10: Неверный формат файла, сумма указано неверно, строка будет пропущена", report);
+            Assert.Contains("Ошибка в строке №13: Неверный формат файла, сумма указано неверно, строка будет пропущена", report);
+            Assert.Equal(9, report.Split("Ошибка").Length);
             Assert.EndsWith("Конвертер отработал успешно</b></font>", report);
 
             Assert.Equal("0101", (string)root.Element(X + "KS").Element(X + "DEP_NUM"));
-            XElement n = Assert.Single(root.Elements(X + "N"));
-            Assert.Equal("0000000000000002", (string)n.Element(X + "N_EL_NUM"));
-            Assert.Equal("kept", (string)Assert.Single(n.Elements(X + "P")).Element(X + "P_NUM"));
+            XElement[] n = root.Elements(X + "N").ToArray();
+            Assert.Equal(new[] { "0000000000000002", "0000000000000004" }, n.Select(e => (string)e.Element(X + "N_EL_NUM")));
+            Assert.Equal("kept", (string)Assert.Single(n[0].Elements(X + "P")).Element(X + "P_NUM"));
+            Assert.Empty(n[1].Elements(X + "P"));
         }
 
         [Fact]

@@ -187,7 +187,14 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
                             AddElement(doc, "N_RDATE", DateTime.TryParse(enline[8].Trim(), out dt) ? dt.ToString("yyyy-MM-dd") : "", baseUri);
 
                             //N_SUMMA
-                            AddElement(doc, "N_SUMMA", String.IsNullOrEmpty(enline[9].Trim()) ? 0 : enline[9].Trim().ToDecimal(), baseUri);
+                            decimal summa = String.IsNullOrEmpty(enline[9].Trim()) ? 0 : enline[9].Trim().ToDecimal();
+                            if (summa == -1)
+                            {
+                                htmlReport += "   Ошибка в строке №" + lineNumber + ": Неверный формат файла, сумма указано неверно, строка будет пропущена " + htmlEndOfLine;
+                                doc = null;
+                                continue;
+                            }
+                            AddElement(doc, "N_SUMMA", summa, baseUri);
 
                             //N_NAZN
                             if (enline[10].Trim().Length > 250)
@@ -439,7 +446,13 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
                                 }
 
                                 //P_SUMMA_Z
-                                AddElement(p1, "P_SUMMA_Z", String.IsNullOrEmpty(enline[18].Trim()) ? 0 : enline[18].Trim().ToDecimal(), baseUri);
+                                decimal summaZ = String.IsNullOrEmpty(enline[18].Trim()) ? 0 : enline[18].Trim().ToDecimal();
+                                if (summaZ == -1)
+                                {
+                                    htmlReport += "   Ошибка в строке №" + lineNumber + ": Неверный формат файла, сумма указано неверно, строка будет пропущена " + htmlEndOfLine;
+                                    continue;
+                                }
+                                AddElement(p1, "P_SUMMA_Z", summaZ, baseUri);
 
                                 //Добавляем информацию об строке, в которой был найден данных элемент
                                 for (int i = 0; i < p1.Elements().Count(); i++)
