@@ -342,7 +342,7 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
                                     new EOD.LineInfoAnnotation
                                     {
                                         LineNumber = lineNumber - 1,
-                                        LinePosition = (positions[i+1]),
+                                        LinePosition = positions[i + 1],
                                         Lenght = string.IsNullOrEmpty(value)?1:value.Length+1,
                                         Text = line
                                     };
@@ -369,7 +369,6 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
                                 {
                                     htmlReport += "   Ошибка в строке №" + lineNumber + ": Неверный формат файла, информационных полей " +
                                                   enline.Count() + " (допустимое значение - 19)." + htmlEndOfLine;
-                                    XElement p = null;
                                     continue;
                                 }
 
@@ -378,7 +377,6 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
                                 if (sum == -1)
                                 {
                                     htmlReport += "   Ошибка в строке №" + lineNumber + ": Неверный формат файла, сумма указано неверно, строка будет пропущена " + htmlEndOfLine;
-                                    XElement p = null;
                                     continue;
                                 }
 
@@ -396,10 +394,10 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
 
                                 //P_DATE
                                 DateTime dt;
-                                AddElement(p1, "P_DATE", DateTime.TryParse(enline[4].Trim().ToString().Trim(), out dt) ? dt.ToString("yyyy-MM-dd") : "", baseUri);
+                                AddElement(p1, "P_DATE", DateTime.TryParse(enline[4].Trim(), out dt) ? dt.ToString("yyyy-MM-dd") : "", baseUri);
 
                                 //P_PDATE
-                                AddElement(p1, "P_PDATE", DateTime.TryParse(enline[5].Trim().ToString().Trim(), out dt) ? dt.ToString("yyyy-MM-dd") : "", baseUri);
+                                AddElement(p1, "P_PDATE", DateTime.TryParse(enline[5].Trim(), out dt) ? dt.ToString("yyyy-MM-dd") : "", baseUri);
 
                                 //P_SUMMA
                                 AddElement(p1, "P_SUMMA", sum, baseUri);
@@ -466,7 +464,7 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
                                         new EOD.LineInfoAnnotation
                                         {
                                             LineNumber = lineNumber - 1,
-                                            LinePosition = (positions[i + 1]),
+                                            LinePosition = positions[i + 1],
                                             Lenght = string.IsNullOrEmpty(value) ? 1 : value.Length + 1,
                                             Text = line
                                         };
@@ -497,7 +495,7 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
             return navxSchema.TargetNamespace ?? "";
         }
 
-        #region AddElement(5)
+        #region AddElement
         //Метод добавления элемента файла
         private static void AddElement(XElement list, String name, Object value, String ns)
         {
