@@ -22,7 +22,7 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
 
         public XDocument LoadToXDocFromXml(string path, XDocument xsd, System.Data.DataSet sampleDs, string paramString, out string htmlReport)
         {
-            XDocument ne = new XDocument();
+            XDocument xDoc = new XDocument();
             string nameConvertor = "convert_nach_201301";
             string htmlP = "<font color='#000080'>Используется конвертер: <b>" +
                            nameConvertor +
@@ -80,7 +80,7 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
 
                 XElement result =
                    new XElement(XName.Get("CHARGE201301", baseUri), heading);
-                ne.Add(result);
+                xDoc.Add(result);
 
 
 
@@ -483,7 +483,7 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
             }
             htmlReport = htmlReport + "<font color='#008000'><b>Конвертер отработал успешно</b></font>"; 
 
-            return ne;
+            return xDoc;
         }
 
         #region Статические методы
@@ -491,13 +491,13 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
         //Метод получения базового URI из XSD
         public static string BaseUri(XDocument xsd)
         {
-            var navxSchema = XmlSchema.Read(xsd.CreateReader(), null);
-            return navxSchema.TargetNamespace ?? "";
+            var schema = XmlSchema.Read(xsd.CreateReader(), null);
+            return schema.TargetNamespace ?? "";
         }
 
         #region AddElement
         //Метод добавления элемента файла
-        private static void AddElement(XElement list, String name, Object value, String ns)
+        private static void AddElement(XElement parent, String name, Object value, String ns)
         {
             XElement elementBase = new XElement(XName.Get(name, ns), value);
             bool isNil = false;
@@ -510,11 +510,11 @@ namespace Allabex.Budget.EODConvertors.convert_nach_201301
             if (isNil)
             {
                 //Если элемент без значения
-                XAttribute attsd = new XAttribute(XName.Get("nil", "http://www.w3.org/2001/XMLSchema-instance"), "true");
-                elementBase.Add(attsd);
+                XAttribute nilAttribute = new XAttribute(XName.Get("nil", "http://www.w3.org/2001/XMLSchema-instance"), "true");
+                elementBase.Add(nilAttribute);
             }
 
-            list.Add(elementBase);
+            parent.Add(elementBase);
         }
         #endregion
 
